@@ -455,6 +455,7 @@ namespace Bsl_Cmd
 
                 case "-Q": // quite mode
                     AppComponents.BslInterface.Verbose = false;
+                    Action.IsQuite = true;
                     break;
 
                 case "-W100TP": // write 100TP

@@ -1,7 +1,7 @@
 using System.Xml.Serialization;
 using BSL_Cmd.Actions;
 using BSL_Tools;
-using BSL_Tools.AppComponents;
+using static BSL_Tools.AppComponents;
 using BSL_Tools.Settings;
 
 namespace Bsl_Cmd

@@ -135,7 +135,7 @@ namespace BSL_Cmd.Actions
                 uint addr = hex.LowestAddress;
                 // The loop steps through 128-byte-aligned chunks. The first chunk may be shorter,
                 // e.g. from 0x1234 it copies 0x4C bytes up to 0x1280.
-                while (addr < hex.HighestAddress)
+                while (addr <= hex.HighestAddress)
                 {
                     uint l = 128 - (addr & 0x7f);
                     byte[] data = hex.GetData(addr, l);

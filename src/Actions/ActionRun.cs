@@ -1,5 +1,5 @@
 using BSL_Tools;
-using BSL_Tools.AppComponents;
+using static BSL_Tools.AppComponents;
 
 namespace BSL_Cmd.Actions
 {

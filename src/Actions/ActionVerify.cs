@@ -1,6 +1,6 @@
 using System;
 using BSL_Tools;
-using BSL_Tools.AppComponents;
+using static BSL_Tools.AppComponents;
 using Bsl_Cmd;
 
 namespace BSL_Cmd.Actions
