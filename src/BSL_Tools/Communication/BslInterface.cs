@@ -200,11 +200,12 @@ namespace BSL_Tools.Communication
 
         /// <summary>
         /// Calls action for each block from start to end (inclusive) that does not cross a 128-byte
-        /// boundary, while the requests succeed, and raises the progress after each block.
+        /// boundary, while the requests succeed, and raises the progress from 0 on after each block.
         /// </summary>
         private void ForEachBlock(uint start, uint end, Action<uint, uint> action)
         {
             Success = true;
+            AppComponents.OnSetProgressValue(0);
             ulong total = (ulong)end - start + 1;
             ulong address = start;
             while (Success && address <= end)
