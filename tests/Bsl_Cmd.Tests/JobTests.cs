@@ -59,7 +59,7 @@ namespace Bsl_Cmd.Tests
         }
 
         [Fact]
-        public void EraseRangeLeavesTheRest()
+        public void EraseRangeLeavesTheRestAndFullEraseClearsAll()
         {
             using var device = new Device();
             string file = device.Hex("app.hex", 0x11000000, Code);
@@ -73,6 +73,10 @@ namespace Bsl_Cmd.Tests
             HexFile readOut = device.Load("out.hex");
             Assert.All(readOut.GetData(0x11000000, 0x80), b => Assert.Equal(0xff, b));
             Assert.Equal(Code.Skip(0x80), readOut.GetData(0x11000080, 0x80));
+
+            Assert.Equal(0, device.Run(Connect, "-EF").ExitCode);
+            Assert.Equal(0, device.Run(Connect, "-T=DEV36K", "-RO=out.hex,0x11000000-0x110000FF").ExitCode);
+            Assert.All(device.Load("out.hex").GetData(0x11000000, 0x100), b => Assert.Equal(0xff, b));
         }
 
         [Fact]
