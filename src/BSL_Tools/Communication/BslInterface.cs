@@ -255,10 +255,7 @@ namespace BSL_Tools.Communication
                 byte[] header = ReadBytes(3);
                 byte[] rest = ReadBytes(header[1] | header[2] << 8);
                 byte[] checksum = ReadBytes(1);
-                byte[] answer = new byte[3 + rest.Length];
-                header.CopyTo(answer, 0);
-                rest.CopyTo(answer, 3);
-                if (checksum[0] != Xor(answer, answer.Length))
+                if (checksum[0] != (Xor(header, header.Length) ^ Xor(rest, rest.Length)))
                     return new byte[0];
 
                 LastErrorCode = header[0];

@@ -14,7 +14,6 @@ namespace BSL_Tools.Settings
 
         #region private properties
 
-        private string _targetName;
         private XElement _target;
 
         #endregion
@@ -26,7 +25,7 @@ namespace BSL_Tools.Settings
         /// </summary>
         public string TargetName
         {
-            get { return _targetName; }
+            get { return (string)_target?.Attribute("Name"); }
             set
             {
                 XElement target = XDocument.Load(FileName).Root.Elements("Target")
@@ -34,7 +33,6 @@ namespace BSL_Tools.Settings
                 if (target != null)
                 {
                     _target = target;
-                    _targetName = value;
                     Protocol = (BslProtocol)Enum.Parse(typeof(BslProtocol), (string)target.Attribute("Protocol"));
                 }
             }
