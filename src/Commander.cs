@@ -27,7 +27,7 @@ namespace Bsl_Cmd
         private readonly ActionRun _run = new ActionRun();
         private readonly ActionNacNad _nacNad = new ActionNacNad();
         private readonly Action[] _actions;
-        private readonly int[] _baudRates = {9600, 19200, 38400, 56800, 115200};
+        private readonly int[] _baudRates = {9600, 19200, 38400, 57600, 115200};
         private bool _comModeSelected;
         private byte _nad;
         private byte _vsPowerOff = 1;
@@ -419,6 +419,9 @@ namespace Bsl_Cmd
 
                 case "-R100TP": // read 100TP
                     {
+                        if (x.Length != 2)
+                            return false;
+
                         int num = x[1].IndexOf(',');
                         if (num < 1)
                             return false;
@@ -460,6 +463,9 @@ namespace Bsl_Cmd
 
                 case "-W100TP": // write 100TP
                     {
+                        if (x.Length != 2)
+                            return false;
+
                         int num = x[1].IndexOf(',');
                         if (num < 1)
                             return false;
@@ -471,6 +477,9 @@ namespace Bsl_Cmd
 
                 case "-NACNAD": // NAC, NAD and BSL mode
                     {
+                        if (x.Length != 2)
+                            return false;
+
                         int num = x[1].IndexOf(',');
                         if (num < 1)
                             return false;
@@ -479,11 +488,15 @@ namespace Bsl_Cmd
                         if (num2 < 0)
                             return false;
 
-                        int nac = int.Parse(x[1].Substring(0, num));
-                        int nad = int.Parse(x[1].Substring(num + 1, num2));
+                        int nac;
+                        int nad;
+                        if (!int.TryParse(x[1].Substring(0, num), out nac) || !int.TryParse(x[1].Substring(num + 1, num2), out nad))
+                            return false;
                         bool fastLin = false;
 
                         num2 += num + 1;
+                        if (num2 + 1 >= x[1].Length)
+                            return false;
                         if (x[1][num2 + 1] == 'F' || x[1][num2 + 1] == 'f')
                             fastLin = true;
                         else if (x[1][num2 + 1] != 'L' && x[1][num2 + 1] != 'l')
@@ -604,7 +617,7 @@ namespace Bsl_Cmd
             {
                 Console.Write("\r" + pos + "%");
             }
-            if (pos == 100)
+            if (pos == 100 && percentage100Reached == false)
             {
                 percentage100Reached = true;
                 Console.WriteLine(" success");

@@ -53,9 +53,10 @@ namespace Bsl_Cmd
             }
             catch (Exception e)
             {
-                // A missing file is reported as running outside the GUI directory, because the
-                // tool loads components that the GUI ships with.
-                if (e is FileNotFoundException && Directory.GetCurrentDirectory().Contains("Bsl_Tool.exe") == false)
+                // A missing file is reported as running outside the GUI directory when the GUI
+                // (Bsl_Tool.exe) is not in the working directory, because the tool loads
+                // components that the GUI ships with.
+                if (e is FileNotFoundException && File.Exists(Path.Combine(Directory.GetCurrentDirectory(), "Bsl_Tool.exe")) == false)
                 {
                     Console.WriteLine("ERROR: the current working directory does not contain the GUI (BSL_Tool.exe)!");
                     Console.WriteLine("------ The Command Line Tool uses components of the GUI and cannot work standalone!");

@@ -144,7 +144,14 @@ namespace BSL_Cmd.Actions
                         // Chunks that are all 0xff are skipped; they already equal the padding of
                         // the combined file.
                         if (data.Any(b => b != 0xff))
+                        {
+                            // 0xff bytes of this chunk keep what an earlier file put there
+                            byte[] combined = combinedFile.GetData(addr, l);
+                            for (int i = 0; i < l; i++)
+                                if (data[i] == 0xff)
+                                    data[i] = combined[i];
                             combinedFile.Load(data, addr);
+                        }
                     }
                     addr += l;
                 }

@@ -35,6 +35,13 @@ namespace Bsl_Cmd.Tests
             run = device.Run("-CN=115200,1", "-EU");
             Assert.Equal(100, run.ExitCode);
             Assert.Contains("Please use the Option -ER (erase range)!", run.Output);
+
+            foreach (string arg in new[] { "-R100TP", "-W100TP", "-NACNAD", "-NACNAD=1,x,F", "-NACNAD=1,34," })
+            {
+                run = device.Run("-CN=115200,1", arg);
+                Assert.Equal(100, run.ExitCode);
+                Assert.Contains("ERROR: invalid argument '" + arg + "'", run.Output);
+            }
         }
 
         [Fact]
@@ -48,13 +55,19 @@ namespace Bsl_Cmd.Tests
         }
 
         [Fact]
-        public void MissingSettingsTellTheGuiIsMissing()
+        public void MissingSettingsTellTheGuiIsMissingUnlessItIsThere()
         {
             using var device = new Device();
             File.Delete(Path.Combine(device.Folder, "Settings.xml"));
             var run = device.Run("-CN=115200,1", "-EF");
             Assert.Equal(10, run.ExitCode);
             Assert.Contains("does not contain the GUI", run.Output);
+
+            File.WriteAllText(Path.Combine(device.Folder, "Bsl_Tool.exe"), "");
+            run = device.Run("-CN=115200,1", "-EF");
+            Assert.Equal(10, run.ExitCode);
+            Assert.DoesNotContain("does not contain the GUI", run.Output);
+            Assert.Contains("Settings.xml", run.Output);
         }
     }
 }

@@ -32,19 +32,22 @@ namespace Bsl_Cmd.Tests
         }
 
         [Fact]
-        public void TwoFilesAreCombinedIntoOneDownload()
+        public void SeveralFilesAreCombinedIntoOneDownload()
         {
             using var device = new Device();
-            // the second file ends one byte into a new 128-byte block
+            // the second file ends one byte into a new 128-byte block; the third shares the first
+            // file's block and is given before it
             string first = device.Hex("first.hex", 0x11000000, Code.Take(0x20).ToArray());
             string second = device.Hex("second.hex", 0x11000400, Code.Take(0x81).ToArray());
+            string third = device.Hex("third.hex", 0x11000040, Code.Take(4).ToArray());
 
-            Assert.Equal(0, device.Run(Connect, "-T=DEV36K", "-D=" + first, "-D=" + second, "-V=1").ExitCode);
+            Assert.Equal(0, device.Run(Connect, "-T=DEV36K", "-D=" + third, "-D=" + first, "-D=" + second, "-V=1").ExitCode);
 
             Assert.Equal(0, device.Run(Connect, "-T=DEV36K", "-RO=out.hex,0x11000000-0x110004FF").ExitCode);
             HexFile readOut = device.Load("out.hex");
             Assert.Equal(Code.Take(0x20), readOut.GetData(0x11000000, 0x20));
             Assert.Equal(Code.Take(0x81), readOut.GetData(0x11000400, 0x81));
+            Assert.Equal(Code.Take(4), readOut.GetData(0x11000040, 4));
         }
 
         [Fact]
@@ -74,7 +77,7 @@ namespace Bsl_Cmd.Tests
             Assert.All(readOut.GetData(0x11000000, 0x80), b => Assert.Equal(0xff, b));
             Assert.Equal(Code.Skip(0x80), readOut.GetData(0x11000080, 0x80));
 
-            Assert.Equal(0, device.Run(Connect, "-EF").ExitCode);
+            Assert.Equal(0, device.Run("-CN=57600,0x7F", "-EF").ExitCode);
             Assert.Equal(0, device.Run(Connect, "-T=DEV36K", "-RO=out.hex,0x11000000-0x110000FF").ExitCode);
             Assert.All(device.Load("out.hex").GetData(0x11000000, 0x100), b => Assert.Equal(0xff, b));
         }
