@@ -422,10 +422,10 @@ namespace Bsl_Cmd
                         if (x.Length != 2)
                             return false;
 
-                        int num = x[1].IndexOf(',');
-                        if (num < 1)
+                        int commaIndex = x[1].IndexOf(',');
+                        if (commaIndex < 1)
                             return false;
-                        if (_read100Tp.Set(x[1].Substring(0, num), x[1].Substring(num + 1)) == false)
+                        if (_read100Tp.Set(x[1].Substring(0, commaIndex), x[1].Substring(commaIndex + 1)) == false)
                             return false;
                         _read100Tp.IsEnabled = true;
                     }
@@ -436,15 +436,15 @@ namespace Bsl_Cmd
                         if (x.Length != 2)
                             return false;
 
-                        int num = x[1].IndexOf(',');
-                        if (num < 3) // minimum filename length
+                        int commaIndex = x[1].IndexOf(',');
+                        if (commaIndex < 3) // minimum filename length
                             return false;
 
-                        _readOut.HexFileName = x[1].Substring(0, num);
+                        _readOut.HexFileName = x[1].Substring(0, commaIndex);
 
                         uint start;
                         uint end;
-                        if (!ConvertRange(x[1].Substring(num + 1), out start, out end))
+                        if (!ConvertRange(x[1].Substring(commaIndex + 1), out start, out end))
                             return false;
 
                         if (start >= end)
@@ -466,10 +466,10 @@ namespace Bsl_Cmd
                         if (x.Length != 2)
                             return false;
 
-                        int num = x[1].IndexOf(',');
-                        if (num < 1)
+                        int commaIndex = x[1].IndexOf(',');
+                        if (commaIndex < 1)
                             return false;
-                        if (_write100Tp.Set(x[1].Substring(0, num), x[1].Substring(num + 1)) == false)
+                        if (_write100Tp.Set(x[1].Substring(0, commaIndex), x[1].Substring(commaIndex + 1)) == false)
                             return false;
                         _write100Tp.IsEnabled = true;
                     }
@@ -480,26 +480,26 @@ namespace Bsl_Cmd
                         if (x.Length != 2)
                             return false;
 
-                        int num = x[1].IndexOf(',');
-                        if (num < 1)
+                        int commaIndex = x[1].IndexOf(',');
+                        if (commaIndex < 1)
                             return false;
 
-                        int num2 = x[1].Substring(num + 1).IndexOf(',');
-                        if (num2 < 0)
+                        int secondCommaIndex = x[1].Substring(commaIndex + 1).IndexOf(',');
+                        if (secondCommaIndex < 0)
                             return false;
 
                         int nac;
                         int nad;
-                        if (!int.TryParse(x[1].Substring(0, num), out nac) || !int.TryParse(x[1].Substring(num + 1, num2), out nad))
+                        if (!int.TryParse(x[1].Substring(0, commaIndex), out nac) || !int.TryParse(x[1].Substring(commaIndex + 1, secondCommaIndex), out nad))
                             return false;
                         bool fastLin = false;
 
-                        num2 += num + 1;
-                        if (num2 + 1 >= x[1].Length)
+                        secondCommaIndex += commaIndex + 1;
+                        if (secondCommaIndex + 1 >= x[1].Length)
                             return false;
-                        if (x[1][num2 + 1] == 'F' || x[1][num2 + 1] == 'f')
+                        if (x[1][secondCommaIndex + 1] == 'F' || x[1][secondCommaIndex + 1] == 'f')
                             fastLin = true;
-                        else if (x[1][num2 + 1] != 'L' && x[1][num2 + 1] != 'l')
+                        else if (x[1][secondCommaIndex + 1] != 'L' && x[1][secondCommaIndex + 1] != 'l')
                         { // shouldn't happen!
                             return false;
                         }
